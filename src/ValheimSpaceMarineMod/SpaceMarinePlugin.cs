@@ -58,7 +58,7 @@ namespace ValheimSpaceMarineMod
             Logger.LogInfo("=== Valheim Space Marine & Warhammer 40k Armory v3.0.0 (Valheim balance) initialized ===");
         }
 
-        private void OnDestroy() { harmony?.UnpatchSelf(); }
+        private void OnDestroy() { harmony?.UnpatchAll(harmony.Id); }
 
         private void Update()
         {
