@@ -14,6 +14,9 @@ namespace ValheimSpaceMarineMod.Tests
             Run("setkey " + openTier, "key B");
         }
 
+        private static HitData LastHit(Character target)
+            => (HitData)HarmonyLib.AccessTools.Field(typeof(Character), "m_lastHit").GetValue(target);
+
         [Fact]
         public void A_ranged_shot_flies_hits_and_blasts_with_its_damage_split_once_per_cooldown()
         {
@@ -27,7 +30,7 @@ namespace ValheimSpaceMarineMod.Tests
             Assert.Contains("[sound] BoltDetonation", shown);
             Assert.Equal(stamina - 9f, Me.GetStamina(), 3);
             Assert.Equal(300f - 20f, elite.GetHealth(), 3);
-            var hit = (HitData)typeof(Character).GetField("m_lastHit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(elite);
+            var hit = LastHit(elite);
             Assert.Equal((12f, 8f), (hit.m_damage.m_pierce, hit.m_damage.m_blunt));
 
             Run("wait 1");
@@ -81,7 +84,7 @@ namespace ValheimSpaceMarineMod.Tests
 
             Run("mouse 1");
 
-            var hit = (HitData)typeof(Character).GetField("m_lastHit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(troll);
+            var hit = LastHit(troll);
             Assert.Equal((66f * 0.7f * 1.1f, 66f * 0.3f * 1.1f), (hit.m_damage.m_slash, hit.m_damage.m_lightning));
             Assert.Equal(600f - 66f * 1.1f, troll.GetHealth(), 2);
             Assert.Equal(stamina - 15f * 1.3f, Me.GetStamina(), 2);

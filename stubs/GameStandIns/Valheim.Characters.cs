@@ -41,7 +41,7 @@ public class HitData
 
 public class Character : MonoBehaviour, IDestructible
 {
-    public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, Demon, MountainMonsters, SeaMonsters, PlainsMonsters, Boss }
+    public enum Faction { Players, AnimalsVeg, ForestMonsters, Boss }
 
     public string m_name = "";
     public Faction m_faction = Faction.ForestMonsters;

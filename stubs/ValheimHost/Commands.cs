@@ -49,19 +49,19 @@ namespace ValheimHost
                 case "status":
                     Status(player);
                     return true;
-                case "spawn" when ZNetScene.instance.GetPrefab(arg.Split(' ')[0]) != null:
-                    Spawn(player, arg.Split(' '));
+                case "spawn" when ZNetScene.instance.GetPrefab(arg.Split(' ')[0]) is GameObject prefab:
+                    Spawn(player, prefab, arg.Split(' '));
                     return true;
                 case "setkey" when arg.Length > 0:
                     ZoneSystem.instance.SetGlobalKey(arg);
                     Print("[setkey] " + arg);
                     return true;
-                case "craft" when ObjectDB.instance.m_recipes.Any(r => r.m_item.name == arg):
-                    InventoryGui.instance.m_craftRecipe = ObjectDB.instance.m_recipes.First(r => r.m_item.name == arg);
+                case "craft" when ObjectDB.instance.m_recipes.Find(r => r.m_item.name == arg) is Recipe recipe:
+                    InventoryGui.instance.m_craftRecipe = recipe;
                     InventoryGui.instance.DoCrafting(player);
                     return true;
-                case "build" when ZNetScene.instance.GetPrefab(arg.Length > 0 ? arg : "wood_wall")?.GetComponent<Piece>() != null:
-                    player.PlacePiece(ZNetScene.instance.GetPrefab(arg.Length > 0 ? arg : "wood_wall").GetComponent<Piece>());
+                case "build" when ZNetScene.instance.GetPrefab(arg.Length > 0 ? arg : "wood_wall")?.GetComponent<Piece>() is Piece piece:
+                    player.PlacePiece(piece);
                     return true;
                 case "login" when arg.Length > 0:
                     World.Login(arg);
@@ -77,12 +77,12 @@ namespace ValheimHost
             }
         }
 
-        private static void Spawn(Player player, string[] args)
+        private static void Spawn(Player player, GameObject prefab, string[] args)
         {
             float metres = args.Length > 1 && float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float m) ? m : 5f;
             Vector3 pos = player.transform.position + player.transform.forward * metres;
             ZoneSystem.instance.GetGroundHeight(pos, out pos.y);
-            GameObject spawned = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(args[0]), pos, Quaternion.LookRotation(-player.transform.forward));
+            GameObject spawned = UnityEngine.Object.Instantiate(prefab, pos, Quaternion.LookRotation(-player.transform.forward));
             spawned.SetActive(true);
             var character = spawned.GetComponent<Character>();
             Print($"[spawn] {args[0]} {metres:0.#} m ahead" + (character != null ? $" ({character.GetHealth():0.#} hp)" : ""));
