@@ -152,6 +152,11 @@ public class Humanoid : Character
 
     protected IEnumerable<ItemDrop.ItemData> EquippedArmor() => m_equipment.Skip(1).Where(i => i != null);
 
+    /// <summary>The characters of another faction that a sphere touches.</summary>
+    private IEnumerable<Character> FoesIn(Vector3 centre, float radius)
+        => Physics.OverlapSphere(centre, radius).Select(c => c.GetComponentInParent<Character>())
+            .Where(c => c != null && c != this && c.GetFaction() != GetFaction()).Distinct();
+
     /// <summary>The item's attack: spends its stamina and hits the foes just ahead with the item's damages.</summary>
     public bool StartAttack(Character target, bool secondaryAttack)
     {
@@ -163,10 +168,7 @@ public class Humanoid : Character
             if (player.GetStamina() < attack.m_attackStamina) return false;
             player.UseStamina(attack.m_attackStamina);
         }
-        var struck = Physics.OverlapSphere(transform.position + transform.forward * 1.5f + Vector3.up, 1.5f)
-            .Select(c => c.GetComponentInParent<Character>())
-            .Where(c => c != null && c != this && c.GetFaction() != GetFaction()).Distinct().ToList();
-        foreach (Character c in struck)
+        foreach (Character c in FoesIn(transform.position + transform.forward * 1.5f + Vector3.up, 1.5f).ToList())
         {
             var hit = new HitData { m_damage = item.m_shared.m_damages, m_point = c.transform.position + Vector3.up, m_dir = transform.forward };
             hit.SetAttacker(this);
@@ -191,9 +193,7 @@ public class Humanoid : Character
     {
         if (Time.time < m_nextAiAttack || RightItem == null || m_tamed) return;
         m_nextAiAttack = Time.time + 1f;
-        Character foe = Physics.OverlapSphere(transform.position, Reach)
-            .Select(c => c.GetComponentInParent<Character>())
-            .Where(c => c != null && c != this && c.GetFaction() != GetFaction() && !c.IsTamed())
+        Character foe = FoesIn(transform.position, Reach).Where(c => !c.IsTamed())
             .OrderBy(c => Vector3.Distance(c.transform.position, transform.position)).FirstOrDefault();
         if (foe == null) return;
         Vector3 toFoe = foe.transform.position - transform.position;
