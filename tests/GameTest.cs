@@ -29,13 +29,16 @@ namespace ValheimSpaceMarineMod.Tests
         protected string ConfigFile => Path.Combine(Root, "BepInEx", "config", "com.antigravity.valheimspacemarine.cfg");
         protected string ProgressFile(string name) => Path.Combine(Root, "BepInEx", "config", "WarhammerProgress", name + ".json");
 
-        protected void Start(string name = "Tester")
+        /// <summary>Starts the game; returns what it printed.</summary>
+        protected string Start(string name = "Tester")
         {
+            output.GetStringBuilder().Clear();
             World.Boot(Root);
             Chainloader.LoadPlugin(typeof(SpaceMarinePlugin));
             World.Create();
             World.Login(name);
             World.Run(0f);
+            return output.ToString();
         }
 
         /// <summary>Writes a character's progress file before the game starts.</summary>

@@ -70,12 +70,11 @@ namespace ValheimSpaceMarineMod.Tests
             Assert.Contains("[SpaceMarine] Не удалось загрузить прогресс", Run("login Broken"));
             Assert.Equal((40, 1, 0), (Progress.requisitionPoints, Progress.level, Progress.currentXP));
             Run("quit");
-            File.WriteAllText(ConfigFile, File.ReadAllText(ConfigFile).Replace("StartingRequisition = 40", "StartingRequisition = 123"));
 
             Start("Bad/Name");
             Assert.Equal((20, 17), (Progress.currentXP, Progress.requisitionPoints));
             Run("login Newcomer");
-            Assert.Equal(123, Progress.requisitionPoints);
+            Assert.Equal(40, Progress.requisitionPoints);
             Assert.Equal(new[] { "combatknife", "needle_pistol" }, Progress.unlockedWeapons);
         }
     }

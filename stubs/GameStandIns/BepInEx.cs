@@ -98,7 +98,7 @@ namespace BepInEx.Configuration
                     else if (!line.StartsWith("#") && eq > 0) fileValues[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
                 }
             }
-            if (saveOnInit) Save();
+            else if (saveOnInit) Save();
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
