@@ -37,14 +37,6 @@ namespace ValheimSpaceMarineMod.Tests
 
         private static Recipe RecipeOf(string item) => ObjectDB.instance.m_recipes.First(r => r.m_item.name == item);
 
-        private static GameObject EffectPrefab(string name, HitData.DamageTypes damage)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.AddComponent<Aoe>().m_damage = damage;
-            return go;
-        }
-
         [Fact]
         public void Rebalance_caps_items_armor_food_effects_and_recipes_once_and_logs_the_report()
         {
@@ -75,7 +67,8 @@ namespace ValheimSpaceMarineMod.Tests
         public void A_new_object_database_is_rebalanced_with_the_materials_it_has_and_other_bundles_stay_untouched()
         {
             Start();
-            GameObject vanillaFx = EffectPrefab("vfx_fireball", new HitData.DamageTypes { m_fire = 200f, m_chop = 100f });
+            var vanillaFx = new GameObject("vfx_fireball");
+            vanillaFx.AddComponent<Aoe>().m_damage = new HitData.DamageTypes { m_fire = 200f, m_chop = 100f };
             new AssetBundle(new[] { "assets/vfx/vfx_fireball.prefab" }, new Object[] { vanillaFx });
 
             World.Create();
