@@ -14,6 +14,7 @@ namespace ValheimSpaceMarineMod {
         private Vector3 prevPos;
         private Vector3 startPos;
         private float life = 5f;
+        private Material material;
 
         public void Initialize(WeaponDef def, Vector3 dir, Player source, float dmg) {
             this.def = def;
@@ -36,6 +37,7 @@ namespace ValheimSpaceMarineMod {
                 Material m = new Material(Shader.Find("Standard") ?? Shader.Find("Diffuse"));
                 m.color = def.fxColor;
                 rend.material = m;
+                material = m;
             }
 
             Light l = gameObject.AddComponent<Light>();
@@ -47,6 +49,10 @@ namespace ValheimSpaceMarineMod {
             AudioSource.PlayClipAtPoint(SpaceMarineSound.BolterShotClip, transform.position, 0.9f);
             Fx.Muzzle(transform.position, dir, def);
             Fx.ProjectileStyle(gameObject, def);
+        }
+
+        private void OnDestroy() {
+            if (material != null) Destroy(material);
         }
 
         private bool IsOwner(Collider c) {

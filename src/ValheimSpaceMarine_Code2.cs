@@ -439,6 +439,7 @@ namespace ValheimSpaceMarineMod
         void Start()
         {
             endTime = Time.time + Radius;
+            nextTick = Time.time + 1f;
             AudioSource.PlayClipAtPoint(SpaceMarineSound.BoltExplodeClip, transform.position, 1.5f);
             var light = gameObject.AddComponent<Light>();
             light.type = LightType.Point;

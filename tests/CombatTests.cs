@@ -104,12 +104,12 @@ namespace ValheimSpaceMarineMod.Tests
             Assert.Contains("Недостаточно выносливости для Вирусной Бомбы! (60 ед.)", Run("mouse 1"));
             Run("wait 5");
             Assert.Contains("ВИРУС «ПОЖИРАТЕЛЬ ЖИЗНИ» АКТИВИРОВАН", Run("mouse 1", "wait 0"));
-            Assert.Equal(600f - 140f - 12f, troll.GetHealth(), 2);
+            Assert.Equal(600f - 140f, troll.GetHealth(), 2);
 
             Assert.Contains("Вирусная бомба перезаряжается: 90 с", Run("mouse 1"));
             Run("wait 20");
             float afterCloud = troll.GetHealth();
-            Assert.Equal(600f - 140f - 15 * 12f, afterCloud, 2);
+            Assert.Equal(600f - 140f - 14 * 12f, afterCloud, 2);
             Run("wait 5");
             Assert.Equal(afterCloud, troll.GetHealth());
         }

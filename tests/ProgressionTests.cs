@@ -55,7 +55,7 @@ namespace ValheimSpaceMarineMod.Tests
         }
 
         [Fact]
-        public void Progress_is_saved_per_character_sanitized_on_load_and_fresh_when_unreadable()
+        public void Progress_is_saved_per_character_sanitized_on_load_and_fresh_but_kept_on_disk_when_unreadable()
         {
             WriteProgress("Bad_Name", "{\"requisitionPoints\": 7, \"armorRank\": 99, \"bonusRegenLevel\": 9, "
                 + "\"unlockedWeapons\": [\"bolter\", \"lasgun\"], \"activeWeaponId\": \"lasgun\"}");
@@ -69,6 +69,8 @@ namespace ValheimSpaceMarineMod.Tests
 
             Assert.Contains("[SpaceMarine] Не удалось загрузить прогресс", Run("login Broken"));
             Assert.Equal((40, 1, 0), (Progress.requisitionPoints, Progress.level, Progress.currentXP));
+            Kill(Spawn("Greydwarf", 3f), Me);
+            Assert.Equal("{ not json", File.ReadAllText(ProgressFile("Broken")));
             Run("quit");
 
             Start("Bad/Name");

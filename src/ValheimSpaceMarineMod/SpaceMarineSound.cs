@@ -45,7 +45,7 @@ namespace ValheimSpaceMarineMod
             {
                 float t = i / (float)rate;
                 float noise = ((float)(rnd.NextDouble() * 2 - 1)) * Mathf.Exp(-t * noiseDecay);
-                float tone = Mathf.Sin(Mathf.PI * toneHz * t) * Mathf.Exp(-t * toneDecay);
+                float tone = Mathf.Sin(2f * Mathf.PI * toneHz * t) * Mathf.Exp(-t * toneDecay);
                 samples[i] = Mathf.Clamp(noise * noiseGain + tone * toneGain, -1f, 1f);
             }
 

@@ -53,6 +53,8 @@ namespace ValheimSpaceMarineMod
             catch (Exception e)
             {
                 Debug.LogWarning($"[SpaceMarine] Не удалось загрузить прогресс: {e.Message}");
+                // Файл не затираем: без загруженного персонажа прогресс не сохраняется.
+                loadedFor = null;
                 data = new ProgressionData();
                 data.requisitionPoints = BalanceConfig.StartingRequisition.Value;
             }
