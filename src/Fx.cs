@@ -1,79 +1,7 @@
-using BepInEx.Configuration;
 using UnityEngine;
 
 namespace ValheimSpaceMarineMod
 {
-    // ============================ Настройки ============================
-    public static class BalanceConfig
-    {
-        public static ConfigEntry<bool> BossGating;
-        public static ConfigEntry<int> StartingRequisition;
-        public static ConfigEntry<float> XpScale;
-
-        public static ConfigEntry<float> DamageScale;
-        public static ConfigEntry<float> BossDamageScale;
-        public static ConfigEntry<bool> FriendlyFire;
-
-        public static ConfigEntry<bool> InfiniteEitr;
-        public static ConfigEntry<float> ArmorStatScale;
-
-        public static ConfigEntry<int> AllyRequiredTier;
-        public static ConfigEntry<float> AllyCooldown;
-        public static ConfigEntry<float> AllyHealth;
-        public static ConfigEntry<float> AllyLifetime;
-        public static ConfigEntry<float> AllyEarlyPower;
-
-        public static ConfigEntry<bool> ClampShawItems;
-        public static ConfigEntry<bool> ClampShawRecipes;
-
-        public static ConfigEntry<KeyCode> KeyArmor, KeyArmory, KeyCycleWeapon, KeyDropPod;
-
-        public static void Bind(ConfigFile c)
-        {
-            BossGating = c.Bind("1. Progression", "BossGating", true,
-                "Оружие, ранги брони и союзник открываются только после победы над боссами Вальхейма "
-                + "(Эйктюр, Древний, Костемас, Модер, Яглут, Королева). false = только очки реквизиции.");
-            StartingRequisition = c.Bind("1. Progression", "StartingRequisition", 40,
-                new ConfigDescription("Очки реквизиции нового персонажа.", new AcceptableValueRange<int>(0, 5000)));
-            XpScale = c.Bind("1. Progression", "XpScale", 1f,
-                new ConfigDescription("Множитель получаемого опыта и очков реквизиции.", new AcceptableValueRange<float>(0.1f, 10f)));
-
-            DamageScale = c.Bind("2. Combat", "DamageScale", 1.0f,
-                new ConfigDescription("Общий множитель урона оружия 40k (1.0 = сбалансировано под ваниль).", new AcceptableValueRange<float>(0.1f, 5f)));
-            BossDamageScale = c.Bind("2. Combat", "BossDamageScale", 0.6f,
-                new ConfigDescription("Множитель урона по боссам для оружия 40k (снарядов, огнемёта, вирусной бомбы).", new AcceptableValueRange<float>(0.1f, 2f)));
-            FriendlyFire = c.Bind("2. Combat", "FriendlyFire", false,
-                "false = оружие 40k не бьёт постройки игроков, прирученных животных, союзников и игроков без PvP.");
-
-            InfiniteEitr = c.Bind("3. Armor", "InfiniteEitr", false,
-                "true = как в версии 2.0: в силовой броне Eitr всегда 50.");
-            ArmorStatScale = c.Bind("3. Armor", "ArmorStatScale", 1.0f,
-                new ConfigDescription("Множитель бонусов силовой брони (здоровье, броня, выносливость, регенерация).", new AcceptableValueRange<float>(0.1f, 5f)));
-
-            AllyRequiredTier = c.Bind("4. Ally", "RequiredTier", 0,
-                new ConfigDescription("Тир, с которого доступен дроп-под с союзником (0 = сразу, 3 = после Костемаса).", new AcceptableValueRange<int>(0, 7)));
-            AllyCooldown = c.Bind("4. Ally", "CooldownSeconds", 600f,
-                new ConfigDescription("Перезарядка вызова союзника, секунды.", new AcceptableValueRange<float>(0f, 7200f)));
-            AllyHealth = c.Bind("4. Ally", "Health", 500f,
-                new ConfigDescription("Здоровье союзника (в версии 2.0 было 1500).", new AcceptableValueRange<float>(50f, 5000f)));
-            AllyLifetime = c.Bind("4. Ally", "LifetimeSeconds", 180f,
-                new ConfigDescription("Через сколько секунд союзник уходит.", new AcceptableValueRange<float>(10f, 3600f)));
-            AllyEarlyPower = c.Bind("4. Ally", "EarlyPower", 0.3f,
-                new ConfigDescription("Сила союзника до первого босса (множитель здоровья и урона); растёт до 1.0 к тиру 3.", new AcceptableValueRange<float>(0.1f, 1f)));
-
-            ClampShawItems = c.Bind("5. Shawesomes items", "ClampItemStats", true,
-                "Привести характеристики предметов Shawesomes_Warhammer40k к уровню ванильных тиров "
-                + "(урон, блок, броня, прочность, еда).");
-            ClampShawRecipes = c.Bind("5. Shawesomes items", "ClampRecipes", true,
-                "Если у предметов Shawesomes есть рецепты — заменить материалы на ванильные по тирам.");
-
-            KeyArmor = c.Bind("6. Keys", "ToggleArmor", KeyCode.B, "Надеть/снять силовую броню.");
-            KeyArmory = c.Bind("6. Keys", "Armory", KeyCode.V, "Открыть арсенал (также F8).");
-            KeyCycleWeapon = c.Bind("6. Keys", "CycleWeapon", KeyCode.G, "Следующее оружие.");
-            KeyDropPod = c.Bind("6. Keys", "DropPod", KeyCode.N, "Вызвать дроп-под с союзником.");
-        }
-    }
-
     // ============================ VFX 40k ============================
     // Всё процедурно, без ассетов: аддитивные партиклы, вспышки-Light, трейлы, молнии.
 
@@ -421,69 +349,6 @@ namespace ValheimSpaceMarineMod
                 Flash(pos, new Color(0.4f, 0.8f, 1f), big ? 9f : 6f, big ? 7f : 4f, 0.18f);
                 Lightning(pos, new Color(0.4f, 0.8f, 1f), big ? 5 : 3, big ? 1.2f : 0.7f);
                 Burst(pos, Vector3.up, new Color(0.5f, 0.9f, 1f), big ? 30 : 14, 6f, 0.1f, 0.4f, 180f, 0.3f);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Зелёное облако вирусной бомбы: вспышка и дым ~15 секунд,
-    /// при взрыве урон ядом и огнём, затем раз в секунду урон ядом.
-    /// </summary>
-    public class LifeEaterVirusController : MonoBehaviour
-    {
-        public const float Radius = 15f;
-        public Player owner;
-        public float baseDamage = 100f;
-
-        float endTime, nextTick;
-        void Start()
-        {
-            endTime = Time.time + Radius;
-            nextTick = Time.time + 1f;
-            AudioSource.PlayClipAtPoint(SpaceMarineSound.BoltExplodeClip, transform.position, 1.5f);
-            var light = gameObject.AddComponent<Light>();
-            light.type = LightType.Point;
-            light.color = new Color(0.10f, 1f, 0.2f);
-            light.range = 22f; light.intensity = 6f;
-            // сам «взрыв» — один большой зелёный импульс
-            Fx.Burst(transform.position, Vector3.up, new Color(0.2f, 1f, 0.3f), 60, 14f, 1.4f, 1.2f, 180f, 0f);
-            // и тлеющее облако
-            Fx.Stream(transform.position + Vector3.up * 0.5f, Vector3.up, new Color(0.25f, 1f, 0.35f), 40f, 2.5f, 2.2f, 2.5f, 80f, 14f);
-            // первый тик
-            var hits = new System.Collections.Generic.List<IDestructible>();
-            foreach (var col in Physics.OverlapSphere(transform.position, Radius))
-            {
-                if (!Targeting.CanDamage(col, owner)) continue;
-                IDestructible d = col.GetComponentInParent<IDestructible>();
-                if (d == null || hits.Contains(d)) continue;
-                hits.Add(d);
-                float f = Targeting.DamageFactor(col);
-                HitData h = new HitData();
-                h.m_point = transform.position;
-                h.m_damage.m_poison = baseDamage * f;
-                h.m_damage.m_fire = baseDamage * 0.4f * f;
-                h.m_pushForce = 80f;
-                if (owner != null) h.SetAttacker(owner);
-                d.Damage(h);
-            }
-        }
-
-        void Update()
-        {
-            if (Time.time >= endTime) { Destroy(gameObject); return; }
-            if (Time.time < nextTick) return;
-            nextTick = Time.time + 1f;
-            var seen = new System.Collections.Generic.HashSet<Character>();
-            foreach (var col in Physics.OverlapSphere(transform.position, Radius))
-            {
-                Character c = col.GetComponentInParent<Character>();
-                if (c == null || seen.Contains(c) || !Targeting.CanDamage(col, owner)) continue;
-                seen.Add(c);
-                HitData h = new HitData();
-                h.m_damage.m_poison = baseDamage * 0.12f * Targeting.DamageFactor(col);
-                h.m_point = transform.position;
-                if (owner != null) h.SetAttacker(owner);
-                c.Damage(h);
             }
         }
     }
