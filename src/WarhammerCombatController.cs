@@ -357,12 +357,12 @@ namespace ValheimSpaceMarineMod
                 Character c = col.GetComponentInParent<Character>();
                 if (c == null || hit.Contains(c) || !Targeting.CanDamage(col, player)) continue;
                 hit.Add(c);
-                HitData hit2 = new HitData();
-                hit2.m_damage.m_fire = dmg * Targeting.DamageFactor(c);
-                hit2.m_point = c.transform.position;
-                hit2.m_dir = dir;
-                hit2.SetAttacker(player);
-                c.Damage(hit2);
+                HitData hitData = new HitData();
+                hitData.m_damage.m_fire = dmg * Targeting.DamageFactor(c);
+                hitData.m_point = c.transform.position;
+                hitData.m_dir = dir;
+                hitData.SetAttacker(player);
+                c.Damage(hitData);
             }
         }
 

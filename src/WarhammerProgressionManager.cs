@@ -191,14 +191,14 @@ namespace ValheimSpaceMarineMod
             return Mathf.Clamp(data.armorRank, 1, 6);
         }
 
-        private int R() => Mathf.Clamp(data.armorRank, 1, 7);
+        private int RankIndex() => Mathf.Clamp(data.armorRank, 1, 7);
         private static float Scale(float v) => v * BalanceConfig.ArmorStatScale.Value;
 
-        public float GetCurrentArmorBonus() => Scale(ArmorByRank[R()] + data.bonusArmorLevel * 2f);
-        public float GetCurrentHealthBonus() => Scale(HealthByRank[R()] + data.bonusHealthLevel * 3f);
-        public float GetCurrentStaminaBonus() => Scale(StaminaByRank[R()] + data.bonusStaminaLevel * 3f);
-        public float GetCurrentCarryBonus() => Scale(CarryByRank[R()]);
-        public float GetCurrentRegenRate() => Scale(RegenByRank[R()] + data.bonusRegenLevel * 0.05f);
+        public float GetCurrentArmorBonus() => Scale(ArmorByRank[RankIndex()] + data.bonusArmorLevel * 2f);
+        public float GetCurrentHealthBonus() => Scale(HealthByRank[RankIndex()] + data.bonusHealthLevel * 3f);
+        public float GetCurrentStaminaBonus() => Scale(StaminaByRank[RankIndex()] + data.bonusStaminaLevel * 3f);
+        public float GetCurrentCarryBonus() => Scale(CarryByRank[RankIndex()]);
+        public float GetCurrentRegenRate() => Scale(RegenByRank[RankIndex()] + data.bonusRegenLevel * 0.05f);
         public float GetCurrentDamageMultiplier() => 1.0f + (data.bonusDamageLevel * 0.02f);
     }
 }
