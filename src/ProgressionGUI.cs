@@ -106,9 +106,9 @@ namespace ValheimSpaceMarineMod
 
         private static void TabButton(ref int current, int index, string title)
         {
-                    GUI.backgroundColor = current == index ? new Color(0.2f, 0.7f, 1f) : Color.grey;
-                    if (GUILayout.Button(title, GUILayout.Height(32f)))
-                        current = index;
+            GUI.backgroundColor = current == index ? new Color(0.2f, 0.7f, 1f) : Color.grey;
+            if (GUILayout.Button(title, GUILayout.Height(32f)))
+                current = index;
         }
 
         private void DrawMainWindow(int id)
@@ -190,19 +190,19 @@ namespace ValheimSpaceMarineMod
 
             GUILayout.Label($"<b>🧩 Точечная модернизация систем костюма:</b>", richLabel);
 
-            DrawUpgradeRow("🩸 Запас здоровья (+3 HP за уровень)", data.bonusHealthLevel, 10, 60 + data.bonusHealthLevel * 30,
+            DrawUpgradeRow("🩸 Запас здоровья (+3 HP за уровень)", data.bonusHealthLevel, WarhammerProgressionManager.MaxHealthLevel, 60 + data.bonusHealthLevel * 30,
                 () => data.bonusHealthLevel++);
 
-            DrawUpgradeRow("⚡ Запас выносливости (+3 Stamina)", data.bonusStaminaLevel, 10, 50 + data.bonusStaminaLevel * 30,
+            DrawUpgradeRow("⚡ Запас выносливости (+3 Stamina)", data.bonusStaminaLevel, WarhammerProgressionManager.MaxStaminaLevel, 50 + data.bonusStaminaLevel * 30,
                 () => data.bonusStaminaLevel++);
 
-            DrawUpgradeRow("🛡️ Керамитовая броня (+2 Брони)", data.bonusArmorLevel, 10, 60 + data.bonusArmorLevel * 30,
+            DrawUpgradeRow("🛡️ Керамитовая броня (+2 Брони)", data.bonusArmorLevel, WarhammerProgressionManager.MaxArmorLevel, 60 + data.bonusArmorLevel * 30,
                 () => data.bonusArmorLevel++);
 
-            DrawUpgradeRow("🩹 Стимуляторы регенерации (+0.05 HP/сек)", data.bonusRegenLevel, 5, 80 + data.bonusRegenLevel * 50,
+            DrawUpgradeRow("🩹 Стимуляторы регенерации (+0.05 HP/сек)", data.bonusRegenLevel, WarhammerProgressionManager.MaxRegenLevel, 80 + data.bonusRegenLevel * 50,
                 () => data.bonusRegenLevel++);
 
-            DrawUpgradeRow("⚔ Усилитель сервоприводов (+2% урона)", data.bonusDamageLevel, 10, 100 + data.bonusDamageLevel * 60,
+            DrawUpgradeRow("⚔ Усилитель сервоприводов (+2% урона)", data.bonusDamageLevel, WarhammerProgressionManager.MaxDamageLevel, 100 + data.bonusDamageLevel * 60,
                 () => data.bonusDamageLevel++);
         }
 
