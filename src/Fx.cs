@@ -290,7 +290,6 @@ namespace ValheimSpaceMarineMod
         public static void Explosion(Vector3 pos, WeaponDef w, float radius)
         {
             string id = w.id;
-            Color c = w.fxColor;
             if (id.Contains("plasma"))
             {
                 Flash(pos, new Color(0.4f, 0.85f, 1f), radius * 3f, 10f, 0.35f);

@@ -1,6 +1,5 @@
 using HarmonyLib;
 using UnityEngine;
-using ValheimSpaceMarineMod;
 
 namespace ValheimSpaceMarineMod
 {

@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace ValheimSpaceMarineMod {
     // Physical bolt projectile: travels along its direction, hits the first solid object, detonates with sound + visuals + damage.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using BepInEx.Logging;
-using HarmonyLib;
 using UnityEngine;
 
 namespace ValheimSpaceMarineMod

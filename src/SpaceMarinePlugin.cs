@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Reflection;
 using BepInEx;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 

@@ -1,9 +1,4 @@
 using System;
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace ValheimSpaceMarineMod {
     public static class Tiers {
