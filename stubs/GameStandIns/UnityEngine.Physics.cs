@@ -21,7 +21,7 @@ namespace UnityEngine
         public float distance { get; internal set; }
     }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public static class Physics
     {

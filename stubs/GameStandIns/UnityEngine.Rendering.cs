@@ -3,12 +3,12 @@
 // mod gives them so that its effect code runs; nothing is drawn.
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point }
-    public enum LightShadows { None, Hard, Soft }
-    public enum LineAlignment { View, TransformZ }
+    public enum LightType { Point }
+    public enum LightShadows { None }
+    public enum LineAlignment { View }
     public enum TextureFormat { RGBA32 = 4 }
-    public enum ParticleSystemSimulationSpace { Local, World }
-    public enum ParticleSystemShapeType { Sphere, Cone = 4 }
+    public enum ParticleSystemSimulationSpace { World }
+    public enum ParticleSystemShapeType { Cone }
     public enum ParticleSystemRenderMode { Billboard }
 
     public class Light : Behaviour
